@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+
+namespace TelviTix.Device.DeviceSettings
+{
+    /// <summary>
+    /// Same channel layout as Sirius; only the language suffix and the preset table change.
+    /// </summary>
+    internal class LedOsramSettings : LedSettings
+    {
+
+        public LedOsramSettings()
+        {
+            _languageSuffix = "o";
+        }
+
+        /// <summary>
+        /// Same five presets as HybridOsramSettings.
+        /// </summary>
+        public override List<ElmeVia> GetPredefinedColors()
+        {
+            return new List<ElmeVia>()
+                       {
+                           ElmeVias.Violet,
+                           ElmeVias.RoyalBlue,
+                           ElmeVias.Blue,
+                           ElmeVias.White,
+                           ElmeVias.LpsSpsOsram
+                       };
+        }
+
+
+    }
+}
