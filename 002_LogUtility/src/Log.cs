@@ -57,6 +57,9 @@ namespace LogUtility {
             Add(new Message(message: ex.Message, level: Level.Exception, tagName: ""));
         }
         public static void Add(Message message) {
+            Log log = GetInstance();
+            log._logs.Add(message);
+            log._file.AddMessage(message);
         }
     }
 }

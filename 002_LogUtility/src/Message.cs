@@ -50,11 +50,11 @@ namespace LogUtility
             }
         }
 
-        public Message(string message, Level level, string customLevel)
+        public Message(string message, Level level, string tagName)
         {
             this._message = message;
             this._level = level;
-            this._customLevel = customLevel;
+            this._customLevel = tagName;
         }
 
         /// <summary>
