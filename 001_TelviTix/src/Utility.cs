@@ -7,9 +7,7 @@ using System.Windows.Media;
 using System.Xml.XPath;
 using System.Windows.Controls.Primitives;
 using System.Timers;
-using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using LogUtility;
 
 
