@@ -20,6 +20,7 @@ using TelviTix.Settings;
 using TelviTix.Device.Connector;
 using TelviTix.Device.Communication;
 using TelviTix.Device.Communication.COM;
+using Com = TelviTix.Device.Connector.Com;
 
 namespace TelviTix
 {  
@@ -80,7 +81,7 @@ namespace TelviTix
             InitializeComponent();
 	
             //Set title with version 
-            Version version = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
+            System.Version version = System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
             
             // The XAML title holds a {0} placeholder, and the assembly version fills it in.
             this.Title = String.Format(this.Title, version.ToString());

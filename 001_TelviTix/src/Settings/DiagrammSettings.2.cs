@@ -10,7 +10,7 @@ namespace TelviTix.Settings
     /// round-trip through XML; every key read by a property must be added in the constructor or the
     /// read throws.
     /// </summary>
-    public class DiagrammSettings : SettingsSection
+    public partial class DiagrammSettings : SettingsSection
     {
         [Category("Linecolors")]
         [Description("Linecolor for LED Module 1")]
@@ -208,6 +208,13 @@ namespace TelviTix.Settings
         public DiagrammSettings()
         {
             // Set default values
+            // The keys of the System.Drawing colours must match their accessors in
+            // DiagrammSettings.cs; each default also fixes the type its getter casts to.
+            this.Add("temperatureColor", System.Drawing.Color.Blue);
+            this.Add("outputVoltageColor", System.Drawing.Color.Yellow);
+            this.Add("outputCurrentColor", System.Drawing.Color.Green);
+            this.Add("batteryVoltageColor", System.Drawing.Color.Red);
+            this.Add("batteryCurrentColor", System.Drawing.Color.Black);
             this.Add("server", "");
             this.Add("database", "");
             this.Add("user", "");

@@ -8,21 +8,8 @@ namespace TelviTix.Settings
     /// System.Drawing.Color values.
     /// </summary>
     [XmlInclude(typeof(Color))]
-    public class DiagrammSettings : SettingsSection
+    public partial class DiagrammSettings : SettingsSection
     {
-        /// <summary>
-        /// These keys must match the ones used by the accessors below. Each key's default also
-        /// fixes the type its getter casts to.
-        /// </summary>
-        public DiagrammSettings()
-        {
-            Add("temperatureColor", Color.Blue);
-            Add("outputVoltageColor", Color.Yellow);
-            Add("outputCurrentColor", Color.Green);
-            Add("batteryVoltageColor", Color.Red);
-            Add("batteryCurrentColor", Color.Black);
-        }
-
         public Color TemperatureColor
         {
             // This is a direct unbox, so a stored value that is not a System.Drawing.Color throws
