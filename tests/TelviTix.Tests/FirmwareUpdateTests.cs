@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using TelviTix.Device.Bootloader;
+using Xunit;
+
+namespace TelviTix.Tests
+{
+    public class FirmwareUpdateTests
+    {
+        private const string Marker = "      PRIRETIA       ";
+
+        [Fact]
+        public void FileValidatorAcceptsFirmwareAndNamesTheFirstFailedCheck()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string good = Path.Combine(dir, "fw.bin");
+                File.WriteAllText(good, "head" + Marker + "tail");
+                string wrongExtension = Path.Combine(dir, "fw.hex");
+                File.WriteAllText(wrongExtension, Marker);
+                string noMarker = Path.Combine(dir, "other.bin");
+                File.WriteAllText(noMarker, "PRIRETIA");
+                string tooBig = Path.Combine(dir, "big.bin");
+                File.WriteAllText(tooBig, Marker + new string('x', 100000));
+
+                Assert.True(new FileValidator().Validate(good));
+
+                var cases = new Dictionary<string, FileValidatorError>
+                {
+                    { wrongExtension, FileValidatorError.Extension },
+                    { noMarker, FileValidatorError.Content },
+                    { tooBig, FileValidatorError.Size }
+                };
+                foreach (var entry in cases)
+                {
+                    var validator = new FileValidator();
+                    Assert.False(validator.Validate(entry.Key));
+                    Assert.Equal(entry.Value, validator.LastError);
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void Bootloader2SendsTheFileInCheckedPagesToTheUnit()
+        {
+            var file = new byte[200];
+            new Random(7).NextBytes(file);
+            string fileName = Path.GetTempFileName();
+            File.WriteAllBytes(fileName, file);
+
+            using (var unit = new BootloaderUnit())
+            using (var port = new SerialPort(unit.PortName) { ReadTimeout = 500, WriteTimeout = 500 })
+            {
+                port.Open();
+                var finished = new ManualResetEvent(false);
+                var messages = new List<UpdateStateEventArgs.MessageType>();
+                var boot = new Bootloader2(port);
+                boot.UpdateWorker += (s, e) => { };
+                boot.MessageWorker += (s, e) =>
+                {
+                    lock (messages)
+                    {
+                        messages.Add(e.Type);
+                    }
+                    if (e.Type == UpdateStateEventArgs.MessageType.FinishUpdateSuccess ||
+                        e.Type == UpdateStateEventArgs.MessageType.FinishUpdateFailure)
+                    {
+                        finished.Set();
+                    }
+                };
+
+                boot.SendFile(fileName, true);
+
+                Assert.True(finished.WaitOne(TimeSpan.FromSeconds(60)), unit.Error ?? "the update did not finish");
+                Assert.True(unit.Done.WaitOne(TimeSpan.FromSeconds(5)), unit.Error ?? "the unit did not finish");
+                lock (messages)
+                {
+                    Assert.Contains(UpdateStateEventArgs.MessageType.FinishUpdateSuccess, messages);
+                    Assert.DoesNotContain(UpdateStateEventArgs.MessageType.ProcessPageFailure, messages);
+                }
+                Assert.Equal(256, unit.Received.Count);
+                Assert.Equal(file, unit.Received.Take(file.Length).ToArray());
+                Assert.All(unit.Received.Skip(file.Length), b => Assert.Equal(0xFF, b));
+            }
+            File.Delete(fileName);
+        }
+
+        /// <summary>
+        /// The lamp's bootloader on the master side of a pseudo-terminal: takes the reset, answers
+        /// the handshake, echoes each 128-byte page and confirms it.
+        /// </summary>
+        private sealed class BootloaderUnit : IDisposable
+        {
+            public readonly List<byte> Received = new List<byte>();
+            public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public string Error;
+            public readonly string PortName;
+
+            private const int EINTR = 4;
+
+            private readonly int _master;
+            private readonly int _slave;
+
+            public BootloaderUnit()
+            {
+                Assert.Equal(0, openpty(out _master, out _slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero));
+                PortName = Marshal.PtrToStringAnsi(ptsname(_master));
+                new Thread(Run) { IsBackground = true }.Start();
+            }
+
+            private void Run()
+            {
+                try
+                {
+                    Expect(0x88, 0xAD, 0xBC);
+                    Write(0xD9);
+                    Expect(0x70);
+                    Write(0x80);
+                    while (true)
+                    {
+                        byte[] page = Read(128);
+                        Write(page);
+                        byte command = Read(1)[0];
+                        Received.AddRange(page);
+                        if (command == 0x42)
+                        {
+                            Write(0x63);
+                            break;
+                        }
+                        if (command != 0x6F)
+                        {
+                            throw new InvalidOperationException("unexpected command " + command);
+                        }
+                        Write(0x16);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Error = ex.Message;
+                }
+                Done.Set();
+            }
+
+            private void Expect(params byte[] expected)
+            {
+                byte[] got = Read(expected.Length);
+                if (!got.SequenceEqual(expected))
+                {
+                    throw new InvalidOperationException("unexpected " + BitConverter.ToString(got));
+                }
+            }
+
+            private byte[] Read(int count)
+            {
+                var data = new byte[count];
+                int done = 0;
+                while (done < count)
+                {
+                    var fds = new[] { new PollFd { fd = _master, events = 1 } };
+                    int ready = poll(fds, (UIntPtr)1, 15000);
+                    if (ready < 0 && Marshal.GetLastWin32Error() == EINTR)
+                    {
+                        continue;
+                    }
+                    if (ready <= 0)
+                    {
+                        throw new TimeoutException("no data from the port");
+                    }
+                    var chunk = new byte[count - done];
+                    int n = (int)read(_master, chunk, (IntPtr)chunk.Length);
+                    if (n < 0 && Marshal.GetLastWin32Error() == EINTR)
+                    {
+                        continue;
+                    }
+                    if (n <= 0)
+                    {
+                        throw new IOException("read failed");
+                    }
+                    Array.Copy(chunk, 0, data, done, n);
+                    done += n;
+                }
+                return data;
+            }
+
+            private void Write(params byte[] data)
+            {
+                write(_master, data, (IntPtr)data.Length);
+            }
+
+            public void Dispose()
+            {
+                close(_slave);
+                close(_master);
+            }
+
+            [StructLayout(LayoutKind.Sequential)]
+            private struct PollFd
+            {
+                public int fd;
+                public short events;
+                public short revents;
+            }
+
+            [DllImport("libc")]
+            private static extern int openpty(out int master, out int slave, IntPtr name, IntPtr termios, IntPtr winsize);
+
+            [DllImport("libc")]
+            private static extern IntPtr ptsname(int fd);
+
+            [DllImport("libc", SetLastError = true)]
+            private static extern int poll([In, Out] PollFd[] fds, UIntPtr count, int timeout);
+
+            [DllImport("libc", SetLastError = true)]
+            private static extern IntPtr read(int fd, byte[] buffer, IntPtr count);
+
+            [DllImport("libc")]
+            private static extern IntPtr write(int fd, byte[] buffer, IntPtr count);
+
+            [DllImport("libc")]
+            private static extern int close(int fd);
+        }
+    }
+}
