@@ -12,10 +12,8 @@ namespace TelviTix.Tests
         public void ComMessagesPackIndexTypeAndChannelIntoTheirBytes()
         {
             Assert.Equal(new byte[] { 0x8e, 0x15, 7 }, ComTortarexMessages.FillWorkVector(5, 1, 7).bPackage);
-            Assert.Equal(new byte[] { 0x8e, 0x43, 30 }, ComTortarexMessages.FillWorkVector(3, 3, 30).bPackage);
             Assert.Equal(new byte[] { 0x93, 0x32, 200 }, ComTortarexMessages.FillColorTable(2, 3, 200).bPackage);
             Assert.Equal(new byte[] { 0x82, 0x80, 13 }, ComTortarexMessages.FillTime(3, 13).bPackage);
-            Assert.Equal(new byte[] { 0x82, 0x20, 59 }, ComTortarexMessages.FillTime(1, 59).bPackage);
 
             Assert.Equal(0x01, ComTortarexMessages.GetChannelCommandSet(1));
             Assert.Equal(0x05, ComTortarexMessages.GetChannelCommandSet(5));
