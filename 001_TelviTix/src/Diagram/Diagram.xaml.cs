@@ -258,11 +258,11 @@ namespace TelviTix.Diagram
             dlg.MinX = index > 0 ? nodes[index - 1].X : 0;
             dlg.MaxX = index < nodes.Count - 1 ? nodes[index + 1].X : MaximumX;
 
+            // The node's PropertyChanged redraws the diagram.
             if (dlg.ShowDialog() == true)
             {
                 node.X = dlg.X;
                 node.Y = dlg.Y;
-                Redraw();
             }
         }
 
