@@ -96,6 +96,42 @@ namespace TelviTix.Tests
             File.Delete(fileName);
         }
 
+        [Fact]
+        public void Bootloader2FillsAPageWithTheDataOfEachEightIntelHexLines()
+        {
+            var data = new byte[256];
+            new Random(3).NextBytes(data);
+            var lines = new List<string>();
+            for (int offset = 0; offset < data.Length; offset += 16)
+            {
+                var record = new List<byte> { 0x10, (byte)(offset >> 8), (byte)offset, 0x00 };
+                record.AddRange(data.Skip(offset).Take(16));
+                record.Add((byte)-record.Sum(b => b));
+                lines.Add(":" + BitConverter.ToString(record.ToArray()).Replace("-", ""));
+            }
+
+            var pages = new HexPageProbe().Pages(string.Join(Environment.NewLine, lines));
+
+            Assert.Equal(2, pages.Count);
+            Assert.Equal(data.Take(128).ToArray(), pages[0]);
+            Assert.Equal(data.Skip(128).ToArray(), pages[1]);
+        }
+
+        /// <summary>
+        /// Reaches the protected page builder of Bootloader2.
+        /// </summary>
+        private class HexPageProbe : Bootloader2
+        {
+            public HexPageProbe() : base(null)
+            {
+            }
+
+            public List<byte[]> Pages(string content)
+            {
+                return GetPages(content).Select(page => page.Data).ToList();
+            }
+        }
+
         /// <summary>
         /// The lamp's bootloader on the master side of a pseudo-terminal: takes the reset, answers
         /// the handshake, echoes each 128-byte page and confirms it.

@@ -227,8 +227,8 @@ namespace TelviTix.Device.Bootloader
         }
 
         /// <summary>
-        /// Groups Intel HEX lines eight to a page; only line counts are tracked, SetData is not
-        /// called.
+        /// Groups Intel HEX lines eight to a page; each line's data follows the line before it in
+        /// the page, so eight lines of 16 bytes fill one page.
         /// </summary>
         protected List<Page> GetPages(string content)
         {
@@ -243,9 +243,10 @@ namespace TelviTix.Device.Bootloader
                     page = new Page();
                 }
                 IntelLine il = new IntelLine(line);
+                il.Data.CopyTo(page.Data, page.Lines.Sum(l => l.CountBytes));
                 page.Lines.Add(il);
             }
-            if (!page.IsComplete && page.Lines.Count > 0)
+            if (page.Lines.Count > 0)
             {
                 pages.Add(page);
             }
