@@ -59,8 +59,9 @@ namespace TelviTix.Tests
             Assert.Equal(44.4, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0x00, 0x02)), 1);
             // The upper six bits are no part of the reading.
             Assert.Equal(44.4, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0x00, 0xFE)), 1);
-            Assert.Equal(0, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0xB8, 0x02)));
-            Assert.Equal(0, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0x00, 0xAB)));
+            Assert.Equal(0, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0xB8, 0xAB)));
+            // A reading whose low byte equals the dummy's first byte is still a reading: raw 0x2B8.
+            Assert.Equal(23.9, TemperatureProbe.Decode(new spiMessage(0x01, 0x01, 0xB8, 0x02)), 1);
         }
 
         /// <summary>

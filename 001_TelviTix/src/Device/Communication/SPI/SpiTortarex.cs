@@ -454,8 +454,8 @@ namespace TelviTix.Device.Communication.SPI
             UInt16 bitMask = 0x3FF;
             ret = (UInt16)(ret & bitMask);
 
-            // Either dummy byte alone is enough to return 0.
-            if (msg.bData1 == 0xB8 || msg.bData2 == 0xAB)
+            // Only the full dummy pair returns 0; a reading may have either byte alone.
+            if (msg.bData1 == 0xB8 && msg.bData2 == 0xAB)
             { // Dummy Package received
                 return (0);
             }
