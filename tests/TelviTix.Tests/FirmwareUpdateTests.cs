@@ -56,44 +56,35 @@ namespace TelviTix.Tests
         {
             var file = new byte[200];
             new Random(7).NextBytes(file);
-            string fileName = Path.GetTempFileName();
-            File.WriteAllBytes(fileName, file);
 
-            using (var unit = new BootloaderUnit())
+            using (var unit = new BootloaderUnit(u => u.AnswerPages(0x16)))
             using (var port = new SerialPort(unit.PortName) { ReadTimeout = 500, WriteTimeout = 500 })
             {
                 port.Open();
-                var finished = new ManualResetEvent(false);
-                var messages = new List<UpdateStateEventArgs.MessageType>();
                 var boot = new Bootloader2(port);
-                boot.UpdateWorker += (s, e) => { };
-                boot.MessageWorker += (s, e) =>
-                {
-                    lock (messages)
-                    {
-                        messages.Add(e.Type);
-                    }
-                    if (e.Type == UpdateStateEventArgs.MessageType.FinishUpdateSuccess ||
-                        e.Type == UpdateStateEventArgs.MessageType.FinishUpdateFailure)
-                    {
-                        finished.Set();
-                    }
-                };
+                var messages = Update(boot, file, unit);
 
-                boot.SendFile(fileName, true);
-
-                Assert.True(finished.WaitOne(TimeSpan.FromSeconds(60)), unit.Error ?? "the update did not finish");
                 Assert.True(unit.Done.WaitOne(TimeSpan.FromSeconds(5)), unit.Error ?? "the unit did not finish");
-                lock (messages)
-                {
-                    Assert.Contains(UpdateStateEventArgs.MessageType.FinishUpdateSuccess, messages);
-                    Assert.DoesNotContain(UpdateStateEventArgs.MessageType.ProcessPageFailure, messages);
-                }
+                Assert.Contains(UpdateStateEventArgs.MessageType.FinishUpdateSuccess, messages);
+                Assert.DoesNotContain(UpdateStateEventArgs.MessageType.ProcessPageFailure, messages);
                 Assert.Equal(256, unit.Received.Count);
                 Assert.Equal(file, unit.Received.Take(file.Length).ToArray());
                 Assert.All(unit.Received.Skip(file.Length), b => Assert.Equal(0xFF, b));
             }
-            File.Delete(fileName);
+        }
+
+        [Fact]
+        public void Bootloader2ReportsAFailureWhenTheUnitDoesNotConfirmThePage()
+        {
+            using (var unit = new BootloaderUnit(u => u.AnswerPages(0x00)))
+            using (var port = new SerialPort(unit.PortName) { ReadTimeout = 500, WriteTimeout = 500 })
+            {
+                port.Open();
+                var messages = Update(new Bootloader2(port), new byte[200], unit);
+
+                Assert.Contains(UpdateStateEventArgs.MessageType.FinishUpdateFailure, messages);
+                Assert.DoesNotContain(UpdateStateEventArgs.MessageType.FinishUpdateSuccess, messages);
+            }
         }
 
         [Fact]
@@ -118,6 +109,39 @@ namespace TelviTix.Tests
         }
 
         /// <summary>
+        /// Runs an update of the given file through the bootloader and returns the messages it raised.
+        /// </summary>
+        private static List<UpdateStateEventArgs.MessageType> Update(Bootloader2 boot, byte[] file, BootloaderUnit unit)
+        {
+            string fileName = Path.GetTempFileName();
+            File.WriteAllBytes(fileName, file);
+            var finished = new ManualResetEvent(false);
+            var messages = new List<UpdateStateEventArgs.MessageType>();
+            boot.UpdateWorker += (s, e) => { };
+            boot.MessageWorker += (s, e) =>
+            {
+                lock (messages)
+                {
+                    messages.Add(e.Type);
+                }
+                if (e.Type == UpdateStateEventArgs.MessageType.FinishUpdateSuccess ||
+                    e.Type == UpdateStateEventArgs.MessageType.FinishUpdateFailure)
+                {
+                    finished.Set();
+                }
+            };
+
+            boot.SendFile(fileName, true);
+
+            Assert.True(finished.WaitOne(TimeSpan.FromSeconds(60)), unit.Error ?? "the update did not finish");
+            File.Delete(fileName);
+            lock (messages)
+            {
+                return new List<UpdateStateEventArgs.MessageType>(messages);
+            }
+        }
+
+        /// <summary>
         /// Reaches the protected page builder of Bootloader2.
         /// </summary>
         private class HexPageProbe : Bootloader2
@@ -133,8 +157,8 @@ namespace TelviTix.Tests
         }
 
         /// <summary>
-        /// The lamp's bootloader on the master side of a pseudo-terminal: takes the reset, answers
-        /// the handshake, echoes each 128-byte page and confirms it.
+        /// The lamp's bootloader on the master side of a pseudo-terminal, running the given script on
+        /// a thread of its own.
         /// </summary>
         private sealed class BootloaderUnit : IDisposable
         {
@@ -147,11 +171,13 @@ namespace TelviTix.Tests
 
             private readonly int _master;
             private readonly int _slave;
+            private readonly Action<BootloaderUnit> _script;
 
-            public BootloaderUnit()
+            public BootloaderUnit(Action<BootloaderUnit> script)
             {
                 Assert.Equal(0, openpty(out _master, out _slave, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero));
                 PortName = Marshal.PtrToStringAnsi(ptsname(_master));
+                _script = script;
                 new Thread(Run) { IsBackground = true }.Start();
             }
 
@@ -159,33 +185,42 @@ namespace TelviTix.Tests
             {
                 try
                 {
-                    Expect(0x88, 0xAD, 0xBC);
-                    Write(0xD9);
-                    Expect(0x70);
-                    Write(0x80);
-                    while (true)
-                    {
-                        byte[] page = Read(128);
-                        Write(page);
-                        byte command = Read(1)[0];
-                        Received.AddRange(page);
-                        if (command == 0x42)
-                        {
-                            Write(0x63);
-                            break;
-                        }
-                        if (command != 0x6F)
-                        {
-                            throw new InvalidOperationException("unexpected command " + command);
-                        }
-                        Write(0x16);
-                    }
+                    _script(this);
                 }
                 catch (Exception ex)
                 {
                     Error = ex.Message;
                 }
                 Done.Set();
+            }
+
+            /// <summary>
+            /// Takes the reset, answers the handshake, echoes each 128-byte page and answers its save
+            /// command with saveAnswer (0x16 confirms).
+            /// </summary>
+            public void AnswerPages(byte saveAnswer)
+            {
+                Expect(0x88, 0xAD, 0xBC);
+                Write(0xD9);
+                Expect(0x70);
+                Write(0x80);
+                while (true)
+                {
+                    byte[] page = Read(128);
+                    Write(page);
+                    byte command = Read(1)[0];
+                    Received.AddRange(page);
+                    if (command == 0x42)
+                    {
+                        Write(0x63);
+                        break;
+                    }
+                    if (command != 0x6F)
+                    {
+                        throw new InvalidOperationException("unexpected command " + command);
+                    }
+                    Write(saveAnswer);
+                }
             }
 
             private void Expect(params byte[] expected)
@@ -197,7 +232,7 @@ namespace TelviTix.Tests
                 }
             }
 
-            private byte[] Read(int count)
+            public byte[] Read(int count)
             {
                 var data = new byte[count];
                 int done = 0;
@@ -229,7 +264,7 @@ namespace TelviTix.Tests
                 return data;
             }
 
-            private void Write(params byte[] data)
+            public void Write(params byte[] data)
             {
                 write(_master, data, (IntPtr)data.Length);
             }

@@ -161,7 +161,11 @@ namespace TelviTix.Device.Bootloader
                         int fileSize = Convert.ToInt32(reader.BaseStream.Length);
                         byte[] data = new byte[fileSize];
                         reader.Read(data, 0, fileSize);
-                        WriteFlash(data);
+                        // A page that the unit did not take, or a stop, fails the update.
+                        if (!WriteFlash(data))
+                        {
+                            throw new IOException("Flash not written");
+                        }
                     }
                     catch
                     {

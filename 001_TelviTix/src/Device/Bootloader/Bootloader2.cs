@@ -38,10 +38,9 @@ namespace TelviTix.Device.Bootloader
             {
                 if (_shouldStop == true)
                 {
-                    break;
+                    return false;
                 }
-                // Retry budget resets per page, unlike the string overload where it is shared by
-                // all pages.
+                // Retry budget resets per page.
                 tryNext = 5;
                 while (!(sent = SendPage(page)) && (tryNext--) > 0 && _shouldStop == false)
                 {
@@ -54,11 +53,15 @@ namespace TelviTix.Device.Bootloader
                 }
                 if (currentCount == pages.Count - 1)
                 {
-                    AllDone();
+                    sent = AllDone();
                 }
                 else
                 {
-                    SavePage();
+                    sent = SavePage();
+                }
+                if (!sent)
+                {
+                    return false;
                 }
                 RaiseMessage("" + currentCount, UpdateStateEventArgs.MessageType.ProcessPageSuccess);
                 if (UpdateWorker != null && _shouldStop == false)
@@ -80,8 +83,9 @@ namespace TelviTix.Device.Bootloader
             {
                 if (_shouldStop == true)
                 {
-                    break;
+                    return false;
                 }
+                tryNext = 5;
                 while (!(sent = SendPage(page)) && (tryNext--) > 0 && _shouldStop == false)
                 {
                     RaiseMessage("" + currentCount, UpdateStateEventArgs.MessageType.ProcessPageFailure);
@@ -95,11 +99,15 @@ namespace TelviTix.Device.Bootloader
 
                 if (currentCount == pages.Count - 1)
                 {
-                    AllDone();
+                    sent = AllDone();
                 }
                 else
                 {
-                    SavePage();
+                    sent = SavePage();
+                }
+                if (!sent)
+                {
+                    return false;
                 }
                 RaiseMessage("" + currentCount, UpdateStateEventArgs.MessageType.ProcessPageSuccess);
                 if (UpdateWorker != null && _shouldStop == false)
