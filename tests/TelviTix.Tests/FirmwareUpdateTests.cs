@@ -70,6 +70,9 @@ namespace TelviTix.Tests
                 Assert.Equal(256, unit.Received.Count);
                 Assert.Equal(file, unit.Received.Take(file.Length).ToArray());
                 Assert.All(unit.Received.Skip(file.Length), b => Assert.Equal(0xFF, b));
+
+                boot.Close();
+                Assert.False(port.IsOpen);
             }
         }
 
@@ -106,6 +109,29 @@ namespace TelviTix.Tests
             Assert.Equal(2, pages.Count);
             Assert.Equal(data.Take(128).ToArray(), pages[0]);
             Assert.Equal(data.Skip(128).ToArray(), pages[1]);
+        }
+
+        [Fact]
+        public void BootloaderSendsATextImageCharacterByCharacter()
+        {
+            const string image = ":10";
+            using (var unit = new BootloaderUnit(u =>
+            {
+                foreach (char c in image)
+                {
+                    u.Received.Add(u.Read(1)[0]);
+                    u.Write(0x11);
+                }
+            }))
+            using (var port = new SerialPort(unit.PortName) { ReadTimeout = 500, WriteTimeout = 500 })
+            {
+                port.Open();
+
+                Assert.True(new TextImageProbe(port).Flash(image));
+
+                Assert.True(unit.Done.WaitOne(TimeSpan.FromSeconds(5)), unit.Error ?? "the unit got no image");
+                Assert.Equal(image, new string(unit.Received.Select(b => (char)b).ToArray()));
+            }
         }
 
         /// <summary>
@@ -153,6 +179,21 @@ namespace TelviTix.Tests
             public List<byte[]> Pages(string content)
             {
                 return GetPages(content).Select(page => page.Data).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Reaches the protected text image writer of the base bootloader.
+        /// </summary>
+        private class TextImageProbe : Bootloader
+        {
+            public TextImageProbe(SerialPort port) : base(port)
+            {
+            }
+
+            public bool Flash(string content)
+            {
+                return WriteFlash(content);
             }
         }
 

@@ -211,8 +211,8 @@ namespace TelviTix.Device.Bootloader
             byte recvValue = 0;
             bool bRet = false;
 
-            // The loop only runs while _shouldStop is true.
-            for (int i = 0; i < content.Length && _shouldStop; ++i)
+            // The loop ends early when a stop is requested.
+            for (int i = 0; i < content.Length && !_shouldStop; ++i)
             {
                 bRet = _connector.WriteByte(Convert.ToByte(content[i]));
                 Thread.Sleep(3);
@@ -244,6 +244,10 @@ namespace TelviTix.Device.Bootloader
         public void Close()
         {
             RequestStop();
+            if (_connector != null)
+            {
+                _connector.Close();
+            }
         }
 
         public void SetComPort(string port)
