@@ -1,7 +1,5 @@
 /* Test-only shim, preloaded into the test host: lets Mono's SerialPort run on a pseudo-terminal.
- * A pty refuses the modem-line ioctls that set DTR and RTS, so those are accepted here; and
- * tcflush(TCOFLUSH), which Usart calls after every write, would drop bytes already written into
- * the pty, so it is ignored. */
+ * A pty refuses the modem-line ioctls that set DTR and RTS, so those are accepted here. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
@@ -32,15 +30,4 @@ int ioctl(int fd, unsigned long request, ...)
         return 0;
     }
     return result;
-}
-
-int tcflush(int fd, int queue)
-{
-    static int (*real_tcflush)(int, int);
-
-    if (queue == TCOFLUSH)
-        return 0;
-    if (!real_tcflush)
-        real_tcflush = (int (*)(int, int))dlsym(RTLD_NEXT, "tcflush");
-    return real_tcflush(fd, queue);
 }

@@ -6,7 +6,8 @@ using System.Management;
 namespace TelviTix.Device.Bootloader.Connector
 {
     /// <summary>
-    /// Byte-level serial wrapper; writes and reads discard the port buffers after each call.
+    /// Byte-level serial wrapper; writes are flushed and reads discard the input buffer after each
+    /// call.
     /// </summary>
     public class Usart
     {
@@ -66,8 +67,8 @@ namespace TelviTix.Device.Bootloader.Connector
             try
             {
                 _port.Write(array, 0, 1);
-                // Clears anything still queued so later writes start fresh.
-                _port.DiscardOutBuffer();
+                // Waits until the byte has left the driver's queue, so it is sent and not dropped.
+                _port.BaseStream.Flush();
             }
             catch
             {
@@ -80,7 +81,7 @@ namespace TelviTix.Device.Bootloader.Connector
         public byte[] ReadBytes()
         {
             byte[] word = new byte[_port.BytesToRead];
-            _port.Read(word, 0, _port.BytesToRead);
+            _port.Read(word, 0, word.Length);
             _port.DiscardInBuffer();
             return word;
         }
