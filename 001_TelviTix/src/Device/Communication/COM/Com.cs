@@ -115,9 +115,8 @@ namespace TelviTix.Device.Communication.COM
         }
 
         /// <summary>
-        /// Each package polls up to 50 reads of three bytes and stops once the first or second byte
-        /// is non-zero. If all attempts time out, the package holds zeros. Any extra input is
-        /// discarded at the end.
+        /// Each package polls up to 50 reads until its three bytes are in. If all attempts time
+        /// out, the missing bytes stay zero. Any extra input is discarded at the end.
         /// </summary>
         public comMessage[] receiveMessages(int count)
         {
@@ -125,14 +124,14 @@ namespace TelviTix.Device.Communication.COM
             for (int a = 0; a < count; a++)
             {
                 int timeout = 50;
+                int received = 0;
                 byte[] data = new byte[3];
-                // A received package of 0x00 0x00 cannot be told apart from no data, so it keeps
-                // polling until the timeout runs out.
-                while (data[0] == 0 && data[1] == 0 && (timeout--) > 0)
+                // A read may return part of a package; the rest is read into the same package.
+                while (received < 3 && (timeout--) > 0)
                 {
                     try
                     {
-                        read_Data(data, 0, 3);
+                        received += read_Data(data, received, 3 - received);
                     }
                     catch (TimeoutException)
                     {
@@ -360,9 +359,9 @@ namespace TelviTix.Device.Communication.COM
             Read(buf, 0, this.BytesToRead);
         }
 
-        public void read_Data(byte[] buf, int offset, int count)
+        public int read_Data(byte[] buf, int offset, int count)
         {   
-            Read(buf, offset, count);
+            return Read(buf, offset, count);
         }
 
         #endregion
