@@ -196,7 +196,8 @@ namespace TelviTix.Device.Communication.COM
 
             if (_thread == null)
             {
-                _thread = new Thread(InitComPortId);
+                // A background thread, so a port left open does not keep the process alive.
+                _thread = new Thread(InitComPortId) { IsBackground = true };
                 _threadIsRunning = true;
                 _thread.Start();
             }
