@@ -278,10 +278,9 @@ namespace TelviTix.Device.Communication.COM
                             foreach (string port in ports)
                             {
                                 String portname = device["Name"].ToString();
-                                // The WMI name contains the port in brackets. A plain substring
-                                // test also lets COM1 match COM10; the last port that matches
-                                // wins.
-                                if (portname.Contains(port))
+                                // The WMI name contains the port in brackets, so the brackets
+                                // are matched too and COM1 does not match COM10.
+                                if (portname.Contains("(" + port + ")"))
                                 {
                                     PortId = port;
                                 }
