@@ -83,9 +83,9 @@ namespace TelviTix.Device.Communication
         {
             // Only the presence of a matching entity matters. The description must match exactly,
             // and the returned rows are not read.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\cimv2", "SELECT DeviceID FROM Win32_PnPEntity WHERE Description='AVR MEGA Virtual Com Port'");
-
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\cimv2", "SELECT DeviceID FROM Win32_PnPEntity WHERE Description='AVR MEGA Virtual Com Port'"))
+            using (ManagementObjectCollection found = searcher.Get())
+            foreach (ManagementObject mo in found)
             {
                 return true;
             }
@@ -96,9 +96,9 @@ namespace TelviTix.Device.Communication
         {
             // In WQL, [_] matches a literal underscore, and the doubled backslash stands for one
             // backslash in PNPDeviceID.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\cimv2", "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE '%USB\\\\VID[_]16C0&PID[_]0480%'");  
- 
-            foreach (ManagementObject mo in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\cimv2", "SELECT * FROM Win32_PnPEntity WHERE PNPDeviceID LIKE '%USB\\\\VID[_]16C0&PID[_]0480%'"))
+            using (ManagementObjectCollection found = searcher.Get())
+            foreach (ManagementObject mo in found)
             {
                 return true;
             }

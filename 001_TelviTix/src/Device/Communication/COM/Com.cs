@@ -271,8 +271,9 @@ namespace TelviTix.Device.Communication.COM
                     if (AvrAdapterIsConnected())
                     {
                         const string deviceQuery = "SELECT Name FROM Win32_PnPEntity WHERE Description='AVR MEGA Virtual Com Port'";
-                        var Searcher = new ManagementObjectSearcher("root\\cimv2", deviceQuery);
-                        foreach (ManagementObject device in Searcher.Get())
+                        using (var Searcher = new ManagementObjectSearcher("root\\cimv2", deviceQuery))
+                        using (var found = Searcher.Get())
+                        foreach (ManagementObject device in found)
                         {
                             string[] ports = SerialPort.GetPortNames();
                             foreach (string port in ports)
@@ -320,8 +321,9 @@ namespace TelviTix.Device.Communication.COM
         {
             try
             {
-                var Searcher = new ManagementObjectSearcher("root\\cimv2", wmiQuery);
-                foreach (var device in Searcher.Get())
+                using (var Searcher = new ManagementObjectSearcher("root\\cimv2", wmiQuery))
+                using (var found = Searcher.Get())
+                foreach (var device in found)
                 {
                     var devUsb = (ManagementObject)device;
                     return true;
