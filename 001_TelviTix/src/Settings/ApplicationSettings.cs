@@ -73,12 +73,14 @@ namespace TelviTix.Settings
                         // load the file
                         if (!File.Exists(_fileName) || !Load())
                         {
-                            // create the file
                             _instance = new ApplicationSettings();
-                            // A missing file or one that fails to load is replaced by a file of
-                            // defaults. The result of Save is not checked, so the defaults are
-                            // returned even when writing fails.
-                            Save();
+                            // Only a missing file is created with the defaults; one that fails to
+                            // load is kept as the user left it. The result of Save is not checked,
+                            // so the defaults are returned even when writing fails.
+                            if (!File.Exists(_fileName))
+                            {
+                                Save();
+                            }
                         }
                     }
                 }
@@ -106,7 +108,7 @@ namespace TelviTix.Settings
             catch (Exception)
             {
                 // Any failure, including malformed XML, returns false, and Instance() then
-                // overwrites the file.
+                // runs on the defaults.
                 return false;
             }
         }
