@@ -122,10 +122,11 @@ namespace TelviTix.Settings
             try
             {
                 // FileMode.Create truncates an existing file before anything is written.
-                FileStream fs = new FileStream(_fileName, FileMode.Create);
-                // Writes whatever _instance holds when Save is called.
-                _serializer.Serialize(fs, _instance);
-                fs.Close();
+                using (FileStream fs = new FileStream(_fileName, FileMode.Create))
+                {
+                    // Writes whatever _instance holds when Save is called.
+                    _serializer.Serialize(fs, _instance);
+                }
                 return true;
             }
             catch (Exception)
