@@ -209,12 +209,12 @@ namespace TelviTix.Settings
         {
             // Set default values
             // The keys of the System.Drawing colours must match their accessors in
-            // DiagrammSettings.cs; each default also fixes the type its getter casts to.
-            this.Add("temperatureColor", System.Drawing.Color.Blue);
-            this.Add("outputVoltageColor", System.Drawing.Color.Yellow);
-            this.Add("outputCurrentColor", System.Drawing.Color.Green);
-            this.Add("batteryVoltageColor", System.Drawing.Color.Red);
-            this.Add("batteryCurrentColor", System.Drawing.Color.Black);
+            // DiagrammSettings.cs, which store them as the text that GetDrawingColor parses.
+            this.Add("temperatureColor", "Blue");
+            this.Add("outputVoltageColor", "Yellow");
+            this.Add("outputCurrentColor", "Green");
+            this.Add("batteryVoltageColor", "Red");
+            this.Add("batteryCurrentColor", "Black");
             this.Add("server", "");
             this.Add("database", "");
             this.Add("user", "");

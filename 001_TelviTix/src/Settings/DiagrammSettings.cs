@@ -12,34 +12,47 @@ namespace TelviTix.Settings
     {
         public Color TemperatureColor
         {
-            // This is a direct unbox, so a stored value that is not a System.Drawing.Color throws
-            // InvalidCastException.
-            get { return (Color)this["temperatureColor"]; }
-            set { this["temperatureColor"] = value; }
+            // Stored as text, so a value loaded from XML parses the same as a default.
+            get { return GetDrawingColor("temperatureColor"); }
+            set { SetDrawingColor("temperatureColor", value); }
         }
 
         public Color OutputVoltageColor
         {
-            get { return (Color)this["outputVoltageColor"]; }
-            set { this["outputVoltageColor"] = value; }
+            get { return GetDrawingColor("outputVoltageColor"); }
+            set { SetDrawingColor("outputVoltageColor", value); }
         }
 
         public Color OutputCurrentColor
         {
-            get { return (Color)this["outputCurrentColor"]; }
-            set { this["outputCurrentColor"] = value; }
+            get { return GetDrawingColor("outputCurrentColor"); }
+            set { SetDrawingColor("outputCurrentColor", value); }
         }
 
         public Color BatteryVoltageColor
         {
-            get { return (Color)this["batteryVoltageColor"]; }
-            set { this["batteryVoltageColor"] = value; }
+            get { return GetDrawingColor("batteryVoltageColor"); }
+            set { SetDrawingColor("batteryVoltageColor", value); }
         }
 
         public Color BatteryCurrentColor
         {
-            get { return (Color)this["batteryCurrentColor"]; }
-            set { this["batteryCurrentColor"] = value; }
+            get { return GetDrawingColor("batteryCurrentColor"); }
+            set { SetDrawingColor("batteryCurrentColor", value); }
+        }
+
+        /// <summary>
+        /// Reads the invariant text of ColorConverter: a name such as "Blue", or "R, G, B" with
+        /// the alpha first when it is not 255.
+        /// </summary>
+        protected Color GetDrawingColor(string name)
+        {
+            return (Color)new ColorConverter().ConvertFromInvariantString(this[name].ToString());
+        }
+
+        protected void SetDrawingColor(string name, Color color)
+        {
+            this[name] = new ColorConverter().ConvertToInvariantString(color);
         }
     }
 }
