@@ -180,13 +180,13 @@ namespace TelviTix.ColorPicker
         /// <summary>
         /// Occurs when the PreviewChanged property changes.
         /// </summary>
-        public event RoutedPropertyChangedEventHandler<ElmeVia> PreviewChanged
+        public event RoutedPropertyChangedEventHandler<bool> PreviewChanged
         {
             add { AddHandler(PreviewChangedEvent, value); }
             remove { RemoveHandler(PreviewChangedEvent, value); }
         }
 
-        public event RoutedPropertyChangedEventHandler<ElmeVia> SpotChecked
+        public event RoutedPropertyChangedEventHandler<Lamp> SpotChecked
         {
             add { AddHandler(SpotCheckedEvent, value); }
             remove { RemoveHandler(SpotCheckedEvent, value); }
