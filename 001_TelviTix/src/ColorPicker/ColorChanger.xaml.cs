@@ -472,6 +472,9 @@ namespace TelviTix.ColorPicker
                     break;
 
                 case "LedAdd":
+                    // The fixture keeps at most eight LEDs, as the copy item enforces.
+                    if (count >= 8)
+                        break;
                     lamp = new Lamp(Lamp.Types.LED);
                     lamp.Name = String.Format("{0} *", Translate.GetString("NameLED"));
                     allLed.Add(lamp);
