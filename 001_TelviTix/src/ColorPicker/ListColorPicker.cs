@@ -64,7 +64,8 @@ namespace TelviTix.ColorPicker
             if (newColor == oldColor || newColor == null) return;
             if (cp.Picker.SelectedValue == null || (ElmeVia)cp.Picker.SelectedValue != newColor)
             {
-                if (!cp.Picker.Items.Contains(newColor)) cp.Picker.Items.Add(newColor);
+                // The list shows ItemsSource, so the colour goes into that collection.
+                if (!cp.Picker.Items.Contains(newColor)) ((ObservableCollection<ElmeVia>)cp.Picker.ItemsSource).Add(newColor);
             }
 
             // ColorChanged is raised only after the list has been checked for the new colour, with
