@@ -98,8 +98,8 @@ namespace TelviTix.ColorPicker
         protected void UpdateItemWidth()
         {
             // Each item gets an equal share of the control width, less 8. For example, 200 wide
-            // with 4 items gives 50 - 8 = 42.
-            double width = this.ActualWidth / Picker.Items.Count;
+            // with 4 items gives 50 - 8 = 42; an empty list counts as one item.
+            double width = this.ActualWidth / Math.Max(1, Picker.Items.Count);
             _itemWidth = (int)width + WidthOffset;
             // ItemWidth raises no change notification, so the items are refreshed to make bindings
             // read the new width.
