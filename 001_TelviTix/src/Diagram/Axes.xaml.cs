@@ -201,12 +201,15 @@ namespace TelviTix.Diagram
 
             _ticks = new Line[count];
 
-            // _desc is only created when IsDescription is true at init time; setting IsDescription
-            // later has no effect until the next InitTicks. Once created, _desc is never reset to
-            // null.
+            // _desc is only created when IsDescription is true at init time, and dropped when it
+            // is false; setting IsDescription later has no effect until the next InitTicks.
             if (_showDescription)
             {
                 _desc = new Label[count];
+            }
+            else
+            {
+                _desc = null;
             }
 
             for (int i = 0; i < count; i++)
