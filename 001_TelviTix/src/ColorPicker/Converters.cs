@@ -8,15 +8,14 @@ using TelviTix.Device;
 namespace TelviTix.ColorPicker
 {
     /// <summary>
-    /// Only values[1] is used, and it must be a boxed double. An int or an unset value throws
-    /// InvalidCastException. For example, 300 gives 296.
+    /// Only values[1] is used, and it must be a boxed double; values[0] is not read. An int or an
+    /// unset values[1] throws InvalidCastException. For example, 300 gives 296.
     /// </summary>
     public class ListBoxWidthMultiConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType,
                 object parameter, CultureInfo culture)
         {
-            double itemWidth = (double)values[0];
             double totalwidth = (double)values[1];
             var recommendedWidth = totalwidth-4;
 
