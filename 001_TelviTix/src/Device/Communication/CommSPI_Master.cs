@@ -44,17 +44,17 @@ namespace TelviTix.Device.Communication
         public double SendChannelValueToSpot(Lamp lamp, byte channel, byte value)
         {
             // Returns -1 without touching the bus when not in master mode; callers can tell this
-            // apart from 0 (no temperature) and 1 (T5 default).
+            // apart from 0 (no temperature).
             if (!MasterMode)
                 return -1;
             byte address = 0;
             double temp = 1;
-            // A T5 module is addressed directly by its own address and ignores channel; its reply
-            // is not used as a temperature, so temp stays 1.
+            // A T5 module is addressed directly by its own address and ignores channel; its reply,
+            // like an LED's, is the reading of the lamp sent to before.
             if (lamp.Type == Lamp.Types.T5)
             { // module
                 address = (byte)lamp.Address;
-                _spi.SendSpotChannelValue(address, value);
+                temp = _spi.SendSpotChannelValue(address, value);
                 System.Diagnostics.Trace.WriteLine(lamp.Name + " (" + lamp.Address.ToString() + ") " + value.ToString());
             }
             else
