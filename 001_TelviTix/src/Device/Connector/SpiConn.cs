@@ -609,9 +609,9 @@ namespace TelviTix.Device.Connector
 
                 result = resultOld;
             }
-            // Only the break path leaves testCounter at 0. The value is logged and the count
+            // Only the break path leaves testCounter below 0. The value is logged and the count
             // treated as 0.
-            if (testCounter == 0)
+            if (testCounter < 0)
             {
                 LogUtility.Log.Debug("SpiConn - _countSpots() - error - lastValue:{0}", Convert.ToInt32(result));
                 result = 0;
