@@ -198,7 +198,7 @@ namespace TelviTix.Device
 
         public void Normalize()
         {
-            Normalize(100);
+            Normalize(255);
         }
 
         public void Normalize(int max)
