@@ -252,10 +252,11 @@ namespace TelviTix.Device.Communication.SPI
             if (this.bConnected)
             {
                 byte[] package = new byte[10];
-                while (package[0] != 0 && package[1] != 0)
+                do
                 {
                     this.read_Data(package);
                 }
+                while (package[0] != 0 && package[1] != 0);
 
             }
 
