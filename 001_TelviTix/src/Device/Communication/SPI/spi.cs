@@ -275,7 +275,11 @@ namespace TelviTix.Device.Communication.SPI
 
         public void write_Data(byte[] buf)
         {
-            writeData(buf);
+            // A failed write marks the link as lost, so the next Connected check reconnects.
+            if (!writeData(buf))
+            {
+                this.bConnected = false;
+            }
         }
 
         public void read_Data(byte[] buf)
