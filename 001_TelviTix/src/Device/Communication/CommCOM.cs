@@ -42,7 +42,9 @@ namespace TelviTix.Device.Communication
         {
             _connected = _port.Connected;
 
-            if(_connected && _masterMode)
+            // _masterMode is still false here, so it cannot tell whether the unit was left in
+            // master mode; the unit is told to leave it, as CommSPI does.
+            if(_connected)
                 _port.LeafMasterMode();
         }
         #endregion
