@@ -203,9 +203,13 @@ namespace TelviTix.Device.Communication
                     break;
             }
 			_version.NumberOfSpots = Convert.ToInt32(message[0].bData2);
-            // Counts above 8 are rejected before the settings are chosen.
+            // Counts above 8 are rejected before the settings are chosen, and the version is
+            // read again on the next access.
             if (_version.NumberOfSpots > 8)
+            {
+                _version = null;
                 throw new Exception("Number of spots must not be greater 8!");
+            }
             // Unknown device codes become Undefined, and the settings are still created from that
             // value.
             _lampSettings = DeviceSettings.BaseSettings.CreateByDeviceVersion(_version.Device);
