@@ -116,7 +116,11 @@ namespace TelviTix.Device
             }
 
             // Lamps.Last() gets a second send after the loop, and here it gets zero when it is not
-            // in preview. Last() throws on an empty Lamps list.
+            // in preview. With no lamps there is nothing to send.
+            if (Lamps.Count == 0)
+            {
+                return;
+            }
             if(!Lamps.Last().IsPreviewMode)
             {
                 value = 0;
