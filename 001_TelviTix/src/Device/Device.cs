@@ -330,8 +330,8 @@ namespace TelviTix.Device
             }
             catch(Exception ex)
             {
-                // Any exception means failure. The message is not kept in LastError.
-                string err = ex.Message;
+                // Any exception means failure; its message is kept in LastError.
+                _lastError = ex.Message;
                 return false;
             }
 
