@@ -36,8 +36,8 @@ namespace TelviTix.Dialog
 
         private void SetTime(int value)
         {
-            // Seconds are not displayed, so leaving the box re-parses the shown text and drops
-            // them: X=5430 shows "01:30" and becomes 5400.
+            // Seconds are not displayed: X=5430 shows "01:30", and becomes 5400 only when the
+            // text is edited.
             TimeSpan ts = TimeSpan.FromSeconds(X);
             textBox2.Text = ts.ToString(@"hh\:mm");
         }
@@ -58,6 +58,9 @@ namespace TelviTix.Dialog
 
         private void textBox2_LostFocus(object sender, RoutedEventArgs e)
         {
+            // Text left as shown keeps X, seconds included.
+            if (textBox2.Text == TimeSpan.FromSeconds(X).ToString(@"hh\:mm"))
+                return;
             try
             {
                 TimeSpan temp = TimeSpan.Parse(textBox2.Text);
