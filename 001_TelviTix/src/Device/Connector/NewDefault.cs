@@ -49,6 +49,7 @@ namespace TelviTix.Device.Connector
                 reader.MoveToAttribute("Name");
                 MenuItem item = new MenuItem();
                 item.Header = reader.Value;
+                reader.Close();
                 item.Name = "New" + id.ToString();
                 // Groups appear in the order their device type is first met among the files.
                 if (!groups.ContainsKey(type))
