@@ -194,11 +194,11 @@ namespace TelviTix.Device.Bootloader
                 _connector = Usart.Create();
             }
             Thread.Sleep(500);
-            _connector.WriteByte(0x88);
+            _connector.WriteByte(BootCommands.SendResetFirst);
             Thread.Sleep(6);
-            _connector.WriteByte(0xAD);
+            _connector.WriteByte(BootCommands.SendResetSecond);
             Thread.Sleep(6);
-            _connector.WriteByte(0xBC);
+            _connector.WriteByte(BootCommands.SendResetThird);
             RaiseMessage("Send reset to device", UpdateStateEventArgs.MessageType.SendReset);
             return true;
         }
