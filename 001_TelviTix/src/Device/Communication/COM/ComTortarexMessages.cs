@@ -108,18 +108,18 @@ namespace TelviTix.Device.Communication.COM
 
         public static comMessage MasterT5ChannelValue(byte lampAddress, byte value, BaseSettings settings)
         {
-            // 0x96 is SetSpotChannel. The channel address comes from the settings.
-            return new comMessage(0x96, settings.GetT5ChannelAddress(lampAddress), value);
+            // The channel address comes from the settings.
+            return new comMessage((byte)TortarexCommand.SetSpotChannel, settings.GetT5ChannelAddress(lampAddress), value);
         }
 
         public static comMessage MasterModeSpotChannelValue(byte address, byte spotChannelAdress, byte value, BaseSettings settings)
         {
-            return new comMessage(0x96, settings.GetSpotChannelAddress(address, spotChannelAdress), value);
+            return new comMessage((byte)TortarexCommand.SetSpotChannel, settings.GetSpotChannelAddress(address, spotChannelAdress), value);
         }
 
         public static comMessage MasterSpotConnected(byte address)
         {
-            return new comMessage(address, 0x0e, 0x00);
+            return new comMessage(address, (byte)KsqCommand.Test, 0x00);
         }
 
         public static comMessage LockDevice()
@@ -134,12 +134,12 @@ namespace TelviTix.Device.Communication.COM
 
         public static comMessage LeafMasterMode()
         {
-            return new comMessage(0x83, 0x00, 0x00);
+            return new comMessage((byte)TortarexCommand.LeafMastermode, 0x00, 0x00);
         }
 
         public static comMessage VersionInfo()
         {
-            return new comMessage(0x89, 0x00, 0x00);
+            return new comMessage((byte)TortarexCommand.VersionInfo, 0x00, 0x00);
         }
 
         public static comMessage CheckMode
@@ -229,7 +229,7 @@ namespace TelviTix.Device.Communication.COM
 
         public static comMessage TestDummy(byte spotAddress)
         {
-            return new comMessage(spotAddress, 0x0e, 0x00);
+            return new comMessage(spotAddress, (byte)KsqCommand.Test, 0x00);
         }
 
         public static byte GetChannelCommandSet(byte channel)
