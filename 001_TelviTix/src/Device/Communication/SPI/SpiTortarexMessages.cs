@@ -67,7 +67,7 @@ namespace TelviTix.Device.Communication.SPI
             // Adding 8 to 0x88 gives 0x90, which leaves the 0x80..0x8F range of the packed set and
             // check commands. 0x55 is sent as the second data byte.
             byte data1 = (byte)(8 + SpiCommand.CheckSpotInMasterMode);
-            return new spiMessage((byte)UsbInstruction.SpiCommunication, address, data1, (byte)0x55);
+            return new spiMessage((byte)UsbInstruction.SpiCommunication, address, data1, 0x55);
         }
 
 
@@ -87,7 +87,7 @@ namespace TelviTix.Device.Communication.SPI
         /// </summary>
         public static spiMessage LeafMasterMode(byte address)
         {
-            return new spiMessage((byte) UsbInstruction.SpiCommunication, address, 0xff, 0xff);
+            return new spiMessage((byte) UsbInstruction.SpiCommunication, address, (byte)SpiCommand.LeafMasterMode, 0xff);
         }
 
         public static spiMessage MasterMode(byte address)
@@ -113,22 +113,21 @@ namespace TelviTix.Device.Communication.SPI
         }
 
         /// <summary>
-        /// The slave-address field carries the prescaler: 0x15 equals USB_SLOW_PRESCALER (21), and
-        /// 0x05 and 0x0f below equal the master and lock prescalers.
+        /// The slave-address field carries the prescaler.
         /// </summary>
         public static spiMessage UsbSlowPrescaler
         {
-            get { return new spiMessage(0xe3, 0x15, 0x00, 0x00); }
+            get { return new spiMessage((byte)UsbInstruction.SetSpiPrescaler, USB_SLOW_PRESCALER, 0x00, 0x00); }
         }
 
         public static spiMessage UsbMasterPrescaler
         {
-            get { return new spiMessage(0xe3, 0x05, 0x02, 0x02); }
+            get { return new spiMessage((byte)UsbInstruction.SetSpiPrescaler, USB_MASTER_PRESCALER, 0x02, 0x02); }
         }
 
         public static spiMessage UsbLockDevicePrescaler
         {
-            get { return new spiMessage(0xe3, 0x0f, 0x02, 0x02); }
+            get { return new spiMessage((byte)UsbInstruction.SetSpiPrescaler, USB_LOCK_PRESCALER, 0x02, 0x02); }
         }
 
         public static spiMessage UsbCheckConnection
