@@ -24,8 +24,8 @@ namespace TelviTix.Device.Communication
         public CommSPI()
         {
             // Vendor and product IDs the bridge looks for when Connect runs on the next line.
-            _spi.Vendor_ID = 5824u;
-            _spi.Product_ID = 1152u;
+            _spi.Vendor_ID = 0x16c0;
+            _spi.Product_ID = 0x480;
             _connected = _spi.Connect();
             // Starts from a known slave state whatever mode the controller was left in;
             // _masterMode stays false to match.
