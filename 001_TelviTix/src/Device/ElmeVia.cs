@@ -188,7 +188,7 @@ namespace TelviTix.Device
 
         public ElmeVia GetByIntensity(double intensity)
         {
-            return new ElmeVia(Name,(int)GetChannel(ChannelTypes.Red, intensity), (int)GetChannel(ChannelTypes.Blue, intensity), (int)GetChannel(ChannelTypes.RoyalBlue, intensity), (int)GetChannel(ChannelTypes.White, intensity), RgbColor, IsPredefinedColor);
+            return new ElmeVia(Name, GetChannel(ChannelTypes.Red, intensity), GetChannel(ChannelTypes.Blue, intensity), GetChannel(ChannelTypes.RoyalBlue, intensity), GetChannel(ChannelTypes.White, intensity), RgbColor, IsPredefinedColor);
         }
 
         protected int GetChannel(ChannelTypes type)

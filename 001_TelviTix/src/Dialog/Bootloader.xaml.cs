@@ -50,8 +50,8 @@ namespace TelviTix.Dialog
             // without waiting.
             progress.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new DispatcherOperationCallback(delegate(object a)
             {
-                progress.Maximum = (double)args.BytesToProcess;
-                progress.Value = (double)args.ProcessedBytes;
+                progress.Maximum = args.BytesToProcess;
+                progress.Value = args.ProcessedBytes;
                 // Percentage is truncated: 150 of 400 bytes gives 37%. Zero BytesToProcess makes
                 // the division infinite or NaN.
                 progressPercent.Content = ((int)((100.0 / args.BytesToProcess) * args.ProcessedBytes)).ToString() + "%";

@@ -311,7 +311,7 @@ namespace TelviTix.Device.Connector
             node.Timestamp += Convert.ToInt32(result) * 60;
             result = _spi.GetEepromByte(Address++);
             // A byte from 0 to 255 is scaled to percent: 128 becomes 50.2, rounded to 50.
-            double intensity = ((double)result / (double)255.0) * 100;
+            double intensity = (result / 255.0) * 100;
             node.Intensity = Convert.ToInt32(intensity);
             node.ElmeVia = ElmeVias.T5Lamp;
 
@@ -355,7 +355,7 @@ namespace TelviTix.Device.Connector
 
             // The node's intensity is its brightest channel as a percent; 255 in any channel gives
             // 100.
-            node.Intensity = ((double)maxValueOfChannels / (double)255.0) * 100;
+            node.Intensity = (maxValueOfChannels / 255.0) * 100;
 
             // Twelve bytes are counted although only six are read: two time bytes and four channel
             // bytes.
@@ -385,7 +385,7 @@ namespace TelviTix.Device.Connector
             for (ushort i = Address; i < Address + endAddress; i += stepSize)
             {
                 if (lamp.SupportingPoints.Count > counter)
-                    node = (Node)lamp.SupportingPoints[counter++];
+                    node = lamp.SupportingPoints[counter++];
                 else
                     node = lamp.SupportingPoints.Last();
 
@@ -628,7 +628,7 @@ namespace TelviTix.Device.Connector
                 // 20 colour-table bytes and 120 schedule bytes per spot; with 4 spots that is
                 // 60+20+20+480 = 580.
                 int bytesToTransfer = 60 + (5 * NumberOfSpots) + 20 + (120 * NumberOfSpots);
-                Worker.ReportProgress((int)(((double)_progressedBytes / (double)bytesToTransfer) * 100));
+                Worker.ReportProgress((int)(((double)_progressedBytes / bytesToTransfer) * 100));
             }
         }
         #endregion
