@@ -392,15 +392,15 @@ namespace TelviTix.Device.Communication.COM {
                 msg.bData1, 
                 msg.bData2 
             };
-            ushort text = BitConverter.ToUInt16(buff, 0);
+            ushort raw = BitConverter.ToUInt16(buff, 0);
 
             // Only the low 10 bits count, so a 0xFFFF reply reads as 1023.
             ushort MaskAnalogValue = 1023;
-            int temp = (int)(text & MaskAnalogValue);
+            int reading = raw & MaskAnalogValue;
             // Raw 512 gives resistance -26368 and supply 13056, ln(2.0196) ≈ 0.703, so about 44.4
             // °C. Raw 0 makes supply 0, the log infinite and the result exactly -273.
-            double resistance = 10.3 * (temp * 5 - 5120);
-            double supply = temp * 5.1 * 5;
+            double resistance = 10.3 * (reading * 5 - 5120);
+            double supply = reading * 5.1 * 5;
             double log = Math.Log(-resistance / supply);
             return (3455.0 * 298.15) / (3455.0 - log * 298.15) - 273.0;
         }

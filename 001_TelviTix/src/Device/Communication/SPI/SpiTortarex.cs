@@ -460,12 +460,12 @@ namespace TelviTix.Device.Communication.SPI
                 return (0);
             }
 
-            int valuec = (int)ret;
+            int reading = ret;
             // The log needs -(u1 / U2) > 0, which holds for readings from 1 to 1023. For example
             // 0x0200 = 512 gives u1 = -26368, U2 = 13056, ln of 2.0196 = 0.7029, and a result of
             // about 44.4 °C.
-            double u1 = 10.3 * ((valuec * 5) - 5120.0);
-            double U2 = (valuec * 5.1 * 5);
+            double u1 = 10.3 * ((reading * 5) - 5120.0);
+            double U2 = (reading * 5.1 * 5);
             double ln = (Math.Log(-(u1 / U2)));
             // Uses a B constant of 3455 with a 298.15 K reference; subtracts 273, not 273.15.
             return (3455.0 * 298.15) / (3455.0 - ln * 298.15) - 273;
