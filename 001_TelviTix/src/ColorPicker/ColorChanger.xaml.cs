@@ -481,7 +481,7 @@ namespace TelviTix.ColorPicker
                     break;
 
                 case "LedCopy":
-                    lamp = new Lamp(new Lamp(selected));
+                    lamp = new Lamp(selected);
                     lamp.Name = String.Format("{0} *", Translate.GetString("NameLED"));
                     allLed.Add(lamp);
                     break;

@@ -136,9 +136,8 @@ namespace TelviTix.Diagram
                 _img.InvalidateVisual();
                 _img.UpdateLayout();
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                string message = ex.Message;
             }
         }
 

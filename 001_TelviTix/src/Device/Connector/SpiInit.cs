@@ -31,9 +31,8 @@ namespace TelviTix.Device.Connector
                     lamps.Add(lamp);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string text = e.Message;
                 result = false;
             }
 

@@ -325,7 +325,6 @@ namespace TelviTix.Device.Communication.COM
                 using (var found = Searcher.Get())
                 foreach (var device in found)
                 {
-                    var devUsb = (ManagementObject)device;
                     return true;
                 }
             }

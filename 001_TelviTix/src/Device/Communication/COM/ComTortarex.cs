@@ -245,7 +245,7 @@ namespace TelviTix.Device.Communication.COM {
 
         protected bool LockDevice() {
             Log.Debug("LockDevice() - start function");
-            comMessage message = this.SendDeviceMessage(ComTortarexMessages.LockDevice());
+            this.SendDeviceMessage(ComTortarexMessages.LockDevice());
             Log.Debug("LockDevice() - end function - result: unknown");
 
             return true;

@@ -13,8 +13,6 @@ namespace TelviTix.Device.Communication.COM
 
         public EventWatchdog()
         {
-            var StatusGui = new ManagementOperationObserver();
-            
             var Scope = new ManagementScope("root\\CIMV2");
             Scope.Options.EnablePrivileges = true;
 
