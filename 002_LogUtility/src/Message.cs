@@ -65,7 +65,7 @@ namespace LogUtility
             this._message = message;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             // Example: level Warn with text "x" gives "02:05:09 :: Warn :: x"; hh is a 12-hour
             // clock with no AM/PM marker.
