@@ -62,11 +62,10 @@ namespace TelviTix.Device.Bootloader.Connector
 
         public bool WriteByte(byte value)
         {
-            byte[] array = new byte[1];
-            array[0] = value;
+            byte[] buffer = { value };
             try
             {
-                _port.Write(array, 0, 1);
+                _port.Write(buffer, 0, 1);
                 // Waits until the byte has left the driver's queue, so it is sent and not dropped.
                 _port.BaseStream.Flush();
             }
@@ -103,12 +102,12 @@ namespace TelviTix.Device.Bootloader.Connector
         public bool ReadByte(ref byte value, int timeout)
         {
             int bytes_read;
-            byte[] array = new byte[10];
+            byte[] buffer = new byte[10];
             try
             {
                 // SerialPort.Read throws on its 500 ms ReadTimeout instead of returning 0; that
                 // lands in the catch as a failed read.
-                while ((bytes_read = _port.Read(array, 0, 10)) == 0 && timeout-- > 0)
+                while ((bytes_read = _port.Read(buffer, 0, 10)) == 0 && timeout-- > 0)
                 {
                     System.Threading.Thread.Sleep(1);
                 }
@@ -117,7 +116,7 @@ namespace TelviTix.Device.Bootloader.Connector
                     value = 0;
                     return false;
                 }
-                value = array[bytes_read - 1];
+                value = buffer[bytes_read - 1];
                 _port.DiscardInBuffer();
             }
             catch
